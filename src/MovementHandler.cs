@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Windows.Forms;
+using NotJustBrowsing;
 
 /// <summary>
 /// Keeps one snapshot per browsing session plus a pointer into them, and keeps the forward and back

@@ -31,7 +31,16 @@ public enum VIEWTYPE
     THUMB_VIEW,
     IMAGE_FLOW_VIEW,
     CUBE_VIEW,
-    BAR_VIEW
+    BAR_VIEW,
+    FILE,
+    WEB,
+    T_TREE,
+    R_TREE,
+    N_TREE,
+    SP_SWF_AUDIO,
+    I_FLASH_AUDIO,
+    SP_SWF_VIDEO,
+    I_FLASH_VIDEO
 }
 
 public enum VIEWORIENTATION

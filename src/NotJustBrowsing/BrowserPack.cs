@@ -77,6 +77,43 @@ namespace NotJustBrowsing
     }
     #endregion
 
+    #region -------------------------------------------------------  - Constructors -
+    /// <summary>
+    /// A null node gets the NJB engine, since there is no address to choose by.
+    /// </summary>
+    public BrowserPack(NodeData nd, bool linear, bool btns, ImageList il)
+    {
+      KeepPackData(nd, il);
+      if (nd == null)
+        InitializeBrowserPack(BROWSER.NJB, linear, btns);
+      else
+        InitializeBrowserPack(nd, linear, btns);
+    }
+
+    public BrowserPack(NodeData nd, ImageList il)
+    {
+      KeepPackData(nd, il);
+      InitializeBrowserPack(nd);
+    }
+
+    public BrowserPack(BROWSER brzr_type, ImageList il)
+    {
+      KeepPackData(null, il);
+      InitializeBrowserPack(brzr_type);
+    }
+
+    /// <summary>
+    /// The toolbars need il4Browsing and toolTip before they are built.
+    /// </summary>
+    private void KeepPackData(NodeData nd, ImageList il)
+    {
+      il4Browsing = il;
+      toolTip     = new ToolTip();
+      tip_str     = "";
+      nodeData    = nd;
+    }
+    #endregion
+
     /// <summary>
     /// Device's own functions
     /// </summary>
@@ -128,7 +165,7 @@ namespace NotJustBrowsing
     }
 
     /// <summary>
-    /// Same as the node-data overload, except the engine is given directly. RELEVANT is treated as
+    /// Same as the node-data overload, except the engine is given directly. NJB is treated as
     /// IE here.
     /// </summary>
     private void InitializeBrowserPack(BROWSER brzr_type, bool linear, bool btns)
@@ -139,8 +176,8 @@ namespace NotJustBrowsing
 
       switch (brzr_type)
       {
-        case BROWSER.IE:
-        case BROWSER.RELEVANT:
+        case BROWSER.INTERNET_EXPLORER:
+        case BROWSER.NJB:
           ieWebBr = new WebBrowser();
           ieWebBr.Dock = DockStyle.Fill;
 
@@ -150,7 +187,7 @@ namespace NotJustBrowsing
           br_cmp = ieWebBr;
           break;
 
-        case BROWSER.GECKO:
+        case BROWSER.FIREFOX:
           mozWebBr = new AxMozillaBrowser();
           mozWebBr.Dock = DockStyle.Fill;
 
@@ -176,7 +213,7 @@ namespace NotJustBrowsing
     }
 
     /// <summary>
-    /// Builds the given engine with the full linear toolbar. RELEVANT is treated as IE.
+    /// Builds the given engine with the full linear toolbar. NJB is treated as IE.
     /// </summary>
     private void InitializeBrowserPack(BROWSER brzr_type)
     {
@@ -186,8 +223,8 @@ namespace NotJustBrowsing
 
       switch (brzr_type)
       {
-        case BROWSER.IE:
-        case BROWSER.RELEVANT:
+        case BROWSER.INTERNET_EXPLORER:
+        case BROWSER.NJB:
           ieWebBr = new WebBrowser();
           ieWebBr.Dock = DockStyle.Fill;
 
@@ -197,7 +234,7 @@ namespace NotJustBrowsing
           br_cmp = ieWebBr;
           break;
           
-        case BROWSER.GECKO: 
+        case BROWSER.FIREFOX: 
           mozWebBr = new AxMozillaBrowser();
           mozWebBr.Dock = DockStyle.Fill;
 
@@ -258,11 +295,11 @@ namespace NotJustBrowsing
       AxMozillaBrowser  mozWebBr   = null;
       Control           br_cmp     = null;
 
-      // BROWSER.RELEVANT has no case here, so it returns null. Only IE and GECKO produce a
-      // control.
+      // BROWSER.NJB has no case here, so it returns null. Only INTERNET_EXPLORER and FIREFOX
+      // produce a control.
       switch (br_type)
       {
-        case BROWSER.IE:
+        case BROWSER.INTERNET_EXPLORER:
           ieWebBr = new WebBrowser();
           ieWebBr.Dock = DockStyle.Fill;
 
@@ -272,7 +309,7 @@ namespace NotJustBrowsing
           br_cmp = ieWebBr;
           break;
           
-        case BROWSER.GECKO: 
+        case BROWSER.FIREFOX: 
           mozWebBr = new AxMozillaBrowser();
           mozWebBr.Dock = DockStyle.Fill;
 
@@ -356,11 +393,11 @@ namespace NotJustBrowsing
       Control           br_cmp     = null;
 
       brzr_type = nd.GetBrowser();
-      // Only GECKO, IE and RELEVANT create a control. Any other value returns null and leaves the
-      // browser fields and mytype unchanged.
+      // Only FIREFOX, INTERNET_EXPLORER and NJB create a control. Any other value returns null and
+      // leaves the browser fields and mytype unchanged.
       switch (brzr_type)
       {
-        case BROWSER.GECKO:
+        case BROWSER.FIREFOX:
           mozWebBr = new AxMozillaBrowser();
           mozWebBr.Dock = DockStyle.Fill;
 
@@ -370,7 +407,7 @@ namespace NotJustBrowsing
           br_cmp = mozWebBr;
           break;
 
-        case BROWSER.IE:
+        case BROWSER.INTERNET_EXPLORER:
           ieWebBr = new WebBrowser();
           ieWebBr.Dock = DockStyle.Fill;
 
@@ -380,7 +417,7 @@ namespace NotJustBrowsing
           br_cmp = ieWebBr;
           break;
 
-        case BROWSER.RELEVANT:
+        case BROWSER.NJB:
           br_cmp = CreateRelevantBrowser(nd);
           break;
       }

@@ -12,6 +12,14 @@ namespace NotJustBrowsing {
 
         #region functional
 
+        #region init_sec
+
+        public AudioPack(NodeData nd) {
+            mytype = DEVICE_TYPE.AUD_WMP;
+        }
+
+        #endregion init_sec
+
         #region serve_sec
 
         public override DEVICE_TYPE GetDeviceType() {
@@ -48,6 +56,14 @@ namespace NotJustBrowsing {
         #endregion variables
 
         #region functional
+
+        #region init_sec
+
+        public VideoPack(NodeData nd) {
+            mytype = DEVICE_TYPE.VID_WMP;
+        }
+
+        #endregion init_sec
 
         #region serve_sec
 
@@ -181,7 +197,7 @@ namespace NotJustBrowsing {
         private void CreateInitializedIEBrowserPacks() {
             uint atleast_x = 10;
             do {
-                DevicePack d_p = new BrowserPack(BROWSER.IE, il4Browsing);
+                DevicePack d_p = new BrowserPack(BROWSER.INTERNET_EXPLORER, il4Browsing);
                 zIEBrowserPackList.Add(d_p);
                 atleast_x = atleast_x - 1;
             } while (atleast_x > 0);
@@ -206,7 +222,7 @@ namespace NotJustBrowsing {
         private void CreateInitializedGeckoBrowserPacks() {
             uint atleast_x = 10;
             do {
-                DevicePack d_p = new BrowserPack(BROWSER.GECKO, il4Browsing);
+                DevicePack d_p = new BrowserPack(BROWSER.FIREFOX, il4Browsing);
                 zGeckoBrowserPackList.Add(d_p);
                 atleast_x = atleast_x - 1;
             } while (atleast_x > 0);

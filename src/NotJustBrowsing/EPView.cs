@@ -183,6 +183,7 @@ namespace NotJustBrowsing
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "Encrypted Picture Viewer";
 			this.Paint += new System.Windows.Forms.PaintEventHandler(this.EPView_Paint);
+			this.PnlEPView.Paint += new System.Windows.Forms.PaintEventHandler(this.EPView_Paint);
 			this.Resize += new System.EventHandler(this.EPView_Resized);
 			this.Load += new System.EventHandler(this.EPView_Load);
 			this.PnlEPView.ResumeLayout(false);
@@ -338,7 +339,8 @@ namespace NotJustBrowsing
 		private void EPView_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
 		{
 			// Restarting on every paint delays the tick until painting settles, so the window is
-			// shown before the blocking download starts.
+			// shown before the blocking download starts. The docked panels cover the form, so the
+			// picture panel's paint comes here too.
 			Tymer.Stop();
 			Tymer.Start();
 		}
@@ -386,7 +388,9 @@ namespace NotJustBrowsing
 				PicBxEPView.Left=0;
 			else
 				this.PicBxEPView.Left=(this.PnlEPView.Width-this.PicBxEPView.Width)/2;
-			BtnPicView_Click(null,null);
+			// Under Mono, Resize comes before Load, when there is no picture to draw yet.
+			if(bitmap != null)
+				BtnPicView_Click(null,null);
 		}
 		
 		private void BtnPicView_Click(object sender, System.EventArgs e)

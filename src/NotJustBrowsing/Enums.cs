@@ -46,6 +46,12 @@ namespace NotJustBrowsing
 		POPUP_BLOCKED
 	}
 	
+	public enum DIRECTION
+	{
+		FORWARD,
+		BACKWARD
+	}
+
 	public enum TN_IMAGE{
 		HEADING,
 		SUBHEADING,

@@ -219,7 +219,6 @@ namespace NotJustBrowsing
 					do
 					{
 						MREvent.WaitOne();
-						MREvent.Reset();
 						this.CollectHoney(br, values);
 					}
 					while (values.Count > 0);

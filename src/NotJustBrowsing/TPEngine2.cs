@@ -187,6 +187,7 @@ namespace NotJustBrowsing
 			this.ClearDocument(document);
 			mshtml.IHTMLElement domElement2 = document.createElement("DIV");
 			domElement2.outerHTML = "<div><div>&nbsp</div><p align=\"center\"><Strong>Tailored Page</Strong> </p><div></div><p align=\"center\">&nbsp&nbsp&nbsp&nbsp This is an empty Tailored Page.</p></div>";
+			document.body.innerHTML = document.body.innerHTML + domElement2.outerHTML;
 		}
 
 		public void FetchTailoredPage(AxMozillaBrowser br, Panel ind_pnl, ComboBox cmbo_bx)
@@ -224,7 +225,6 @@ namespace NotJustBrowsing
 					do
 					{
 						MREvent.WaitOne();
-						MREvent.Reset();
 						this.CollectHoney(br, values);
 					}
 					while (values.Count > 0);

@@ -1,0 +1,9 @@
+namespace NotJustBrowsing
+{
+	/// <summary>
+	/// The user's preferences; DeviceStore keeps them.
+	/// </summary>
+	public class Configurations
+	{
+	}
+}
