@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using AxMOZILLACONTROLLib;
@@ -91,14 +92,15 @@ namespace NotJustBrowsing.Tests
     {
       using (TestSite site = new TestSite())
       {
-        // NodeData's default 670 x 600 gives 111 x 100 slots. Key "879": piece 0 goes to slot 1,
-        // piece 1 to slot 0 and the missing piece 2 to slot 2.
+        // NodeData's default 670 x 600 gives 111 x 100 slots. Key "879:": piece 0 goes to slot 1,
+        // piece 1 to slot 0, the missing piece 2 to slot 2 and piece 3, no picture, to slot 3.
         string red = site.WriteImage("red.png", Color.Red, 111, 100);
         string blue = site.WriteImage("blue.png", Color.Blue, 111, 100);
         string missing = site.FileUrl("missing.png");
-        using (EPView view = Program.NewPictureView(new string[] { "--picture", "879", red, blue, missing }))
+        string no_picture = site.Write("text.png", "not a picture");
+        using (EPView view = Program.NewPictureView(new string[] { "--picture", "879:", red, blue, missing, no_picture }))
         {
-          // Run as the start runs it; the view closes once the missing piece is listed, or after 15 s.
+          // Run as the start runs it; the view closes once the failed pieces are listed, or after 15 s.
           ComboBox not_loaded = TestSite.Find<ComboBox>(view, "CmBxNotLoaded");
           PictureBox picture = TestSite.Find<PictureBox>(view, "PicBxEPView");
           DateTime end = DateTime.Now.AddSeconds(15);
@@ -122,8 +124,7 @@ namespace NotJustBrowsing.Tests
           Assert.Equal(Color.Blue.ToArgb(), bmp.GetPixel(50, 50).ToArgb());
           Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(111 + 50, 50).ToArgb());
           Assert.Equal(0, bmp.GetPixel(222 + 50, 50).A);
-          Assert.Single(not_loaded.Items);
-          Assert.Equal(missing, not_loaded.Items[0]);
+          Assert.Equal(new object[] { missing, no_picture }, not_loaded.Items.Cast<object>());
         }
       }
     }

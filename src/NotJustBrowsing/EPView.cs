@@ -201,20 +201,26 @@ namespace NotJustBrowsing
 			this.Text=title+" - "+img_url;
 			try
 			{
-				webclient.Headers.Add(System.Net.HttpRequestHeader.UserAgent,"epm/1.0 NotJustBrowsing/1.0.10");
-				System.IO.Stream API_stream=webclient.OpenRead(img_url);
-				img=Image.FromStream(API_stream);
-				API_stream.Close();
+				webclient.Headers[System.Net.HttpRequestHeader.UserAgent]="epm/1.0 NotJustBrowsing/1.0.10";
+				// An image read from a stream needs that stream as long as it lives, so the piece is
+				// copied into a bitmap of its own before the stream is closed.
+				using(System.IO.Stream API_stream=webclient.OpenRead(img_url))
+				using(Image piece=Image.FromStream(API_stream))
+					img=new Bitmap(piece);
 
 
 			} 
 			catch(WebException)
 			{
-				// Only a WebException is retried. Any other exception leaves this method.
+				// Only a WebException is retried.
 				try_counter++;
 				if(try_counter < 4)
 					img=GetImagePiece(indx);
 				
+			}
+			catch(ArgumentException)
+			{
+				// A body that is no picture leaves the piece null, so it is listed as not loaded.
 			}
 			return img;
 		}
@@ -230,11 +236,11 @@ namespace NotJustBrowsing
 				int max_len=188;
 				for(i=0;i < count;i++)
 				{
-					int ln=(this.CmBxNotLoaded.Items[i] as string).Length;
+					int ln=TextRenderer.MeasureText(this.CmBxNotLoaded.Items[i] as string,this.CmBxNotLoaded.Font).Width;
 					if(ln > max_len)
 						max_len=ln;
 				}
-				// Uses the character count of the longest failed URL, never less than 188.
+				// Uses the pixel width of the longest failed URL, never less than 188.
 				this.CmBxNotLoaded.DropDownWidth=max_len;
 				this.CmBxNotLoaded.Visible=true;
 			}
@@ -278,6 +284,7 @@ namespace NotJustBrowsing
 				grafiks.DrawImage(img,p);				
 				this.PicBxEPView.Refresh();
 			}
+			grafiks.Dispose();
 		}
 
 		private void MoveIndicatorPanal(int indx,Image img)
@@ -314,6 +321,7 @@ namespace NotJustBrowsing
 					grafiks.DrawImage(img,p);
 				}
 			}
+			grafiks.Dispose();
 		}
 
 		private void UnScramblePicturePieces()
