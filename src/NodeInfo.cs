@@ -796,9 +796,11 @@ public class NodeData : IDisposable
                 {
                     {
                         CutPieceInfo cpinfo = (CutPieceInfo)ie.Current;
-                        cpinfo.WriteData(bw);
+                        if (!cpinfo.WriteData(bw))
+                            return false;
                     }
                 }
+                bret = true;
             }
         }
         catch (Exception e)
@@ -837,9 +839,10 @@ public class NodeData : IDisposable
                 bw.Write((int)character);
                 bw.Write((int)collection_type);
                 // This count must match the number of records WriteTailoredData emits. Each entry
-                // is cast to CutPieceInfo.
+                // is cast to CutPieceInfo, and a piece that can't be written fails the whole write.
                 bw.Write(tailored.Count);
-                WriteTailoredData(bw);
+                if (!WriteTailoredData(bw))
+                    return false;
                 bw.Write(h_css);
                 bw.Write((int)browser);
                 bw.Write(h_date);

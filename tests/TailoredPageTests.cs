@@ -29,13 +29,25 @@ namespace NotJustBrowsing.Tests
       return found;
     }
 
+    private class WatchedPanel : Panel
+    {
+      public bool SetFromOtherThread;
+
+      protected override void OnBackColorChanged(EventArgs e)
+      {
+        SetFromOtherThread |= InvokeRequired;
+        base.OnBackColorChanged(e);
+      }
+    }
+
     [Fact]
     public void PiecesReplaceTheDocument()
     {
       using (TestSite site = new TestSite())
       {
         string page = site.Write("piece.html", "<html><body><div id=\"outer\"><div id=\"news\"><div>inner <img src=\"pic.png\"></div>"
-          + "<a href=\"../up.html\" target=\"_top\">up</a></div><p>after</p></div></body></html>");
+          + "<a href=\"../up.html\" target=\"_top\">up</a><a href=\"https://secure.example/\">s</a><img src=\"//cdn.example/c.png\">"
+          + "</div><p>after</p></div></body></html>");
         AxMozillaBrowser br = new AxMozillaBrowser();
         IHTMLDocument2 doc = (IHTMLDocument2)br.Document;
         doc.body.innerHTML = "<p>old</p>";
@@ -51,6 +63,7 @@ namespace NotJustBrowsing.Tests
         Assert.Equal("position:absolute; overflow:auto; top:20px; left:10px; height:100px; width:300px", news.getAttribute("style", 0));
         Assert.Contains("<div>inner <img src=\"" + site.FileUrl("pic.png") + "\"></div>", news.innerHTML);
         Assert.Contains("href=\"" + new Uri(new Uri(page), "../up.html").AbsoluteUri + "\" target=\"_blank\"", news.innerHTML);
+        Assert.Contains("<a href=\"https://secure.example/\">s</a><img src=\"http://cdn.example/c.png\">", news.innerHTML);
       }
     }
 
@@ -70,16 +83,22 @@ namespace NotJustBrowsing.Tests
     {
       using (TestSite site = new TestSite())
       {
-        string piece = site.Write("clock.html", "<html><body><span id=\"clock\">12:00</span></body></html>");
+        // The note's tag holds no space, and its text does.
+        string piece = site.Write("clock.html", "<html><body><span id=\"clock\">12:00</span><p\nid=\"note\">due at 1 pm</p></body></html>");
         string page = site.Write("page.html", "<html><body><p>own text</p><vss src=\"" + piece
-          + "\" id=\"clock\" left=\"5px\" top=\"6px\" width=\"70px\" height=\"80px\"></vss></body></html>");
+          + "\" id=\"clock\" left=\"5px\" top=\"6px\" width=\"70px\" height=\"80px\"></vss><vss src=\"" + piece
+          + "\" id=\"note\" left=\"1px\" top=\"2px\" width=\"3px\" height=\"4px\"></vss></body></html>");
         AxMozillaBrowser br = new AxMozillaBrowser();
         bool loaded = false;
         br.DocumentComplete += delegate { loaded = true; };
         br.Navigate(page);
         Assert.True(TestSite.WaitFor(() => loaded));
-        Panel progress = new Panel();
+        // The progress panel is shown, and the downloads' threads may not touch it.
+        Form window = new Form();
+        WatchedPanel progress = new WatchedPanel();
         progress.BackColor = Color.White;
+        window.Controls.Add(progress);
+        window.Show();
 
         new TPEngine2().FetchTailoredPage(br, progress, new ComboBox());
 
@@ -89,7 +108,12 @@ namespace NotJustBrowsing.Tests
         Assert.Equal("SPAN", clock.tagName);
         Assert.Equal("12:00", clock.innerHTML);
         Assert.Equal("position:absolute; overflow:auto; top:6px; left:5px; height:80px; width:70px", clock.getAttribute("style", 0));
-        Assert.NotEqual(Color.White, progress.BackColor);
+        IHTMLElement note = (IHTMLElement)ElementsWithId(doc, "note")[1];
+        Assert.Equal("due at 1 pm", note.innerHTML);
+        Assert.Equal("position:absolute; overflow:auto; top:2px; left:1px; height:4px; width:3px", note.getAttribute("style", 0));
+        Assert.True(TestSite.WaitFor(() => progress.BackColor != Color.White));
+        Assert.False(progress.SetFromOtherThread);
+        window.Close();
       }
     }
   }

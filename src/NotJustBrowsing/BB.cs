@@ -54,6 +54,11 @@ namespace NotJustBrowsing {
         #region IO
 
         private void VisualIndication(BROWSING_EVENT br_evnt) {
+            // The download's events come on pool threads, so the panel is set on its own thread.
+            if(indicator_pnl != null && indicator_pnl.InvokeRequired) {
+                indicator_pnl.BeginInvoke(new MethodInvoker(delegate { VisualIndication(br_evnt); }));
+                return;
+            }
             if(indicator_pnl != null) {
                 switch(br_evnt) {
                     case BROWSING_EVENT.BE_START: {
@@ -88,9 +93,7 @@ namespace NotJustBrowsing {
             // The address is parsed first, so malformed text throws here before the download
             // starts. The timer is already running at that point.
             Uri cpi_doc_url = new Uri(cpi.GetDocUrl());
-            if(indicator_pnl != null) {
-                indicator_pnl.BackColor = Color.Orange;
-            }
+            VisualIndication(BROWSING_EVENT.BE_START);
             cpi.StopWatch(true);
             client.DownloadStringAsync(cpi_doc_url);
             // DownloadStringAsync returns at once, so this signal only means the request has
@@ -115,43 +118,44 @@ namespace NotJustBrowsing {
         }
 
         /// <summary>
-        /// On timeout the page counts as done and empty. The request keeps running, and if it
-        /// finishes later the completion handler still replaces juice.
+        /// On timeout the page counts as done and empty, unless the download finished first. The
+        /// request keeps running, and if it finishes later the completion handler still replaces
+        /// juice.
         /// </summary>
         public void Timer_Elapsed(Object sender, ElapsedEventArgs e) {
             cpi.StopWatch(false);
-            juice = "";
-            op_complete = true;
-            if(indicator_pnl != null) {
-                indicator_pnl.BackColor = Color.LightGreen;
+            lock(timer) {
+                if(!op_complete) {
+                    juice = "";
+                }
+                op_complete = true;
             }
+            VisualIndication(BROWSING_EVENT.BE_COMPLETE);
             m_r_event.Set();
         }
 
         private void DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e) {
-            // Stopping the timer first keeps a pending timeout from clearing juice after the data
-            // is stored.
+            // Stopping the timer first keeps a later timeout from firing. One that is already
+            // running waits for the lock and then finds the download complete.
             timer.Stop();
             cpi.StopWatch(false);
-            // Reading Result after an error or cancel throws, so both are checked first. Failure
-            // leaves juice empty, the same as a timeout.
-            if(e.Error == null && !e.Cancelled) {
-                juice = String.Copy(e.Result); // data download complete.
+            lock(timer) {
+                // Reading Result after an error or cancel throws, so both are checked first.
+                // Failure leaves juice empty, the same as a timeout.
+                if(e.Error == null && !e.Cancelled) {
+                    juice = String.Copy(e.Result); // data download complete.
+                }
+                else {
+                    juice = "";
+                }
+                op_complete = true;
             }
-            else {
-                juice = "";
-            }
-            op_complete = true;
-            if(indicator_pnl != null) {
-                indicator_pnl.BackColor = Color.LightGreen;
-            }
+            VisualIndication(BROWSING_EVENT.BE_COMPLETE);
             m_r_event.Set();
         }
 
         private void DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e) {
-            if(indicator_pnl != null) {
-                indicator_pnl.BackColor = Color.Green;
-            }
+            VisualIndication(BROWSING_EVENT.BE_PROGRESS);
             // Waiters wake on every progress event, so they must check IsFed rather than rely on
             // the signal alone.
             m_r_event.Set();
@@ -170,7 +174,7 @@ namespace NotJustBrowsing {
 
         /// <summary>
         /// Takes the tag name from the nearest '&lt;' before the first GeneId match, up to the next
-        /// space. Example: in `&lt;div class="x" id="main"&gt;` with GeneId "main" the name is
+        /// white space. Example: in `&lt;div class="x" id="main"&gt;` with GeneId "main" the name is
         /// "div", stored as "DIV".
         /// </summary>
         private void DiscoverTag() {
@@ -182,7 +186,7 @@ namespace NotJustBrowsing {
             if(indx_of_g > 0) {
                 tmp = juice.Substring(0, indx_of_g);
                 bgin_cut_indx = tmp.LastIndexOf("<");
-                int end_cut_indx = tmp.IndexOf(" ", bgin_cut_indx);
+                int end_cut_indx = tmp.IndexOfAny(new char[] { ' ', '\t', '\r', '\n', '\f' }, bgin_cut_indx);
                 fnl = tmp.Substring(bgin_cut_indx + 1, end_cut_indx - bgin_cut_indx - 1);
                 Tag = fnl;
                 tag = fnl.ToUpper();
@@ -215,7 +219,8 @@ namespace NotJustBrowsing {
         /// Case-insensitive search from indx for the end tag that matches the begin tag at indx.
         /// Each nested begin tag found before the current end pushes the end to the next one.
         /// Example: in `&lt;div&gt;&lt;div&gt;&lt;/div&gt;&lt;/div&gt;` from 0, the inner `&lt;div`
-        /// at 5 comes before `&lt;/div&gt;` at 10, so the result is 16.
+        /// at 5 comes before `&lt;/div&gt;` at 10, so the result is 16. With no matching end tag
+        /// left the result is -1.
         /// </summary>
         private int GetIndex(int indx, string bg_tg, string end_tg) {
             bg_tg = bg_tg.ToLower();
@@ -238,7 +243,7 @@ namespace NotJustBrowsing {
                 else if(my_bgin_indx == -1)
                     return my_end_indx;
             }
-            return my_bgin_indx;
+            return -1;
         }
 
         /// <summary>
@@ -275,7 +280,7 @@ namespace NotJustBrowsing {
                     string tmp = juice.Substring(0, geneIDindx);
                     start_indx = GetLastIndex(tmp, begin_tag);
                     end_indx = GetIndex(start_indx, begin_tag, end_tag);
-                    if(start_indx != -1 && end_indx != -2) {
+                    if(start_indx != -1 && end_indx != -1) {
                         // The cut runs from the begin tag through the whole end tag. Example:
                         // start 0, end 16 and "</div>" (6 characters) give 22 characters.
                         extr_honey = String.Copy(juice.Substring(start_indx, end_tag.Length + (end_indx - start_indx)));
@@ -319,6 +324,10 @@ namespace NotJustBrowsing {
         #region IDisposable Members
 
         protected virtual void Dispose(bool disposeManagedResources) {
+            if(disposeManagedResources) {
+                timer.Dispose();
+                client.Dispose();
+            }
         }
 
         public void Dispose() {

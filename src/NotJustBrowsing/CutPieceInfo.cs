@@ -207,11 +207,13 @@ namespace NotJustBrowsing
         #region PRIVATE FUNCTIONS
 
         //Tries to convert "abc/abc.css" to "http://www.site.example/abc/abc.css"
-        //etc, etc
+        //etc, etc; an absolute or protocol-relative URL keeps its host
         private string AbsoluteURL(string url)
         {
-            if (!url.Equals("") && !url.Contains("http://"))
+            if (!url.Equals("") && !url.Contains("://"))
             {
+                if (url.StartsWith("//"))
+                    return "http:" + url;
                 if (!url.StartsWith("/"))
                     url = "/" + url;
 

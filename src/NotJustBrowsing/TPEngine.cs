@@ -354,7 +354,7 @@ namespace NotJustBrowsing
 			}
 			string str = doc_str.Substring(num + 1, num2 - num);
 			string oldValue = string.Copy(str);
-			if (!str.Equals("\"") && !str.Contains("http://"))
+			if (!str.Equals("\"") && !str.Contains("://"))
 			{
 				if (str.StartsWith("../") == relative)
 				{
@@ -366,12 +366,17 @@ namespace NotJustBrowsing
 				{
 					str = str.Substring(2);
 				}
+				else if (str.StartsWith("//") == relative)
+				{
+					doc_locn_str = "http:";
+				}
 				else if (str.StartsWith("/") == relative)
 				{
 					doc_locn_str = "http://" + domain_str;
 				}
 				string newValue = str.StartsWith("/") ? (doc_locn_str + str) : (doc_locn_str + "/" + str);
-				doc_str = doc_str.Replace(oldValue, newValue);
+				// Only this value is rewritten: another URL may end with the same text.
+				doc_str = doc_str.Remove(num + 1, oldValue.Length).Insert(num + 1, newValue);
 			}
 			return doc_str;
 		}
@@ -439,7 +444,7 @@ namespace NotJustBrowsing
 				}
 				else if (num3 < num2)
 				{
-					num = num3 + 1;
+					num = num3;
 				}
 				else
 				{

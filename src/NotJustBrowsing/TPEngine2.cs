@@ -186,7 +186,7 @@ namespace NotJustBrowsing
 			mshtml.IHTMLDocument2 document = (mshtml.IHTMLDocument2)br.Document;
 			this.ClearDocument(document);
 			mshtml.IHTMLElement domElement2 = document.createElement("DIV");
-			domElement2.outerHTML = "<div><div>&nbsp</div><p align=\"center\"><Strong>Tailored Page</Strong> </p><div></div><p align=\"center\">&nbsp&nbsp&nbsp&nbsp This is an empty Tailored Page.</p></div>";
+			domElement2.innerHTML = "<div><div>&nbsp</div><p align=\"center\"><Strong>Tailored Page</Strong> </p><div></div><p align=\"center\">&nbsp&nbsp&nbsp&nbsp This is an empty Tailored Page.</p></div>";
 			document.body.innerHTML = document.body.innerHTML + domElement2.outerHTML;
 		}
 
@@ -360,7 +360,7 @@ namespace NotJustBrowsing
 			}
 			string str = doc_str.Substring(num + 1, num2 - num);
 			string oldValue = string.Copy(str);
-			if (!str.Equals("\"") && !str.Contains("http://"))
+			if (!str.Equals("\"") && !str.Contains("://"))
 			{
 				if (str.StartsWith("../") == relative)
 				{
@@ -372,12 +372,17 @@ namespace NotJustBrowsing
 				{
 					str = str.Substring(2);
 				}
+				else if (str.StartsWith("//") == relative)
+				{
+					doc_locn_str = "http:";
+				}
 				else if (str.StartsWith("/") == relative)
 				{
 					doc_locn_str = "http://" + domain_str;
 				}
 				string newValue = str.StartsWith("/") ? (doc_locn_str + str) : (doc_locn_str + "/" + str);
-				doc_str = doc_str.Replace(oldValue, newValue);
+				// Only this value is rewritten: another URL may end with the same text.
+				doc_str = doc_str.Remove(num + 1, oldValue.Length).Insert(num + 1, newValue);
 			}
 			return doc_str;
 		}
@@ -445,7 +450,7 @@ namespace NotJustBrowsing
 				}
 				else if (num3 < num2)
 				{
-					num = num3 + 1;
+					num = num3;
 				}
 				else
 				{
@@ -481,6 +486,9 @@ namespace NotJustBrowsing
 				do
 				{
 					((mshtml.IHTMLElement)enumerator.Current).outerHTML = "";
+					// The collection is live and loses the element's whole subtree, so it is asked
+					// for again after each removal.
+					enumerator = ((mshtml.IHTMLElementCollection)doc.body.all).GetEnumerator();
 				}
 				while (enumerator.MoveNext());
 			}
