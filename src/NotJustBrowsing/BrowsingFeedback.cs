@@ -132,10 +132,13 @@ namespace NotJustBrowsing
 
         protected virtual void Dispose(bool bDisposing)
         {
-            // Panels are released only on the explicit Dispose path; with false nothing is
-            // touched.
+            // Panels and the tooltip are released only on the explicit Dispose path; with false
+            // nothing is touched.
             if (bDisposing)
+            {
                 DisposePanels();
+                tooltip.Dispose();
+            }
         }
 
         public void Dispose()

@@ -246,7 +246,18 @@ namespace NotJustBrowsing {
 
         #region IDisposable Members
 
+        /// <summary>
+        /// The packs still waiting in the pools are released with the store.
+        /// </summary>
         protected virtual void Dispose(bool disposeManagedResources) {
+            if(disposeManagedResources) {
+                foreach(IDisposable d_p in zIEBrowserPackList) {
+                    d_p.Dispose();
+                }
+                foreach(IDisposable d_p in zGeckoBrowserPackList) {
+                    d_p.Dispose();
+                }
+            }
         }
 
         public void Dispose() {
